@@ -226,12 +226,12 @@ namespace ColliePlayerMod {
 
             if(collieTail != null) {
                 if (dummyHips != null) {
-                    // Spine is written before Hips. Moving Hips afterwards also moves its child
-                    // Spine, so the Spine pose can end up offset from the player's.
-                    tailSpine.transform.rotation = dummySpine.rotation;
-                    tailSpine.transform.position = dummySpine.position;
+                    // Hips is written before its child Spine, parent first like the head's chain,
+                    // so moving Hips can't carry Spine off the player's pose.
                     tailHips.transform.position = dummyHips.position;
                     tailHips.transform.rotation = dummyHips.rotation;
+                    tailSpine.transform.rotation = dummySpine.rotation;
+                    tailSpine.transform.position = dummySpine.position;
                 }
             }
 
