@@ -188,7 +188,8 @@ namespace UnityEngine {
     }
 
     // A bundle in plain text, a line an asset or object, a child one space deeper than its parent:
-    // "material NAME SHADER", else "NAME" or "NAME MATERIAL..." for one with a skinned renderer.
+    // "material NAME SHADER", else "NAME" or "NAME MATERIAL..." for one with a skinned renderer;
+    // "#" starts a comment line.
     public class AssetBundle : Object {
         readonly Dictionary<string, Object> assets = new();
 
@@ -199,7 +200,7 @@ namespace UnityEngine {
         internal static AssetBundle Read(string text) {
             var bundle = new AssetBundle();
             var path = new List<GameObject>();
-            foreach (var line in text.Split('\n', StringSplitOptions.RemoveEmptyEntries)) {
+            foreach (var line in text.Split('\n', StringSplitOptions.RemoveEmptyEntries).Where(line => line[0] != '#')) {
                 var words = line.Trim().Split(' ');
                 var depth = line.Length - line.TrimStart().Length;
                 if (words[0] == "material") {
