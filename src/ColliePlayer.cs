@@ -212,7 +212,7 @@ namespace ColliePlayerMod {
                 }
             });
 
-            dummyHeadMesh = playerObj.transform.Find("RaceSystem/WhiteHead/Head").GetComponentInChildren<SkinnedMeshRenderer>();
+            dummyHeadMesh = playerObj.transform.Find("RaceSystem/WhiteHead/Head").GetComponentInChildren<SkinnedMeshRenderer>(true);
             // The dog head starts in the hidden state, matching lastHeadVisible = false set above.
             SetHeadVisible(false);
         }

@@ -52,6 +52,7 @@ namespace UnityEngine {
         }
 
         public bool activeSelf { get; private set; } = true;
+        public bool activeInHierarchy => activeSelf && (transform.parent?.gameObject.activeInHierarchy ?? true);
         public Transform transform => (Transform)components[0];
 
         public void SetActive(bool value) => activeSelf = value;
@@ -71,8 +72,9 @@ namespace UnityEngine {
 
         public T GetComponent<T>() where T : Component => gameObject.GetComponent<T>();
 
-        public T GetComponentInChildren<T>() where T : Component =>
-            GetComponent<T>() ?? transform.children.Select(child => child.GetComponentInChildren<T>()).FirstOrDefault(found => found);
+        public T GetComponentInChildren<T>(bool includeInactive = false) where T : Component =>
+            !includeInactive && !gameObject.activeInHierarchy ? null
+            : GetComponent<T>() ?? transform.children.Select(child => child.GetComponentInChildren<T>(includeInactive)).FirstOrDefault(found => found);
     }
 
     public class Transform : Component {
@@ -145,7 +147,6 @@ namespace UnityEngine {
 
         public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
-        // The turn about a unit axis.
         public static Quaternion AngleAxis(float degrees, Vector3 axis) {
             var half = degrees * MathF.PI / 360;
             var v = axis * MathF.Sin(half);
